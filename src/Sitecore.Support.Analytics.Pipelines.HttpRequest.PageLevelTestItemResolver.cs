@@ -64,11 +64,11 @@ namespace Sitecore.Support.Analytics.Pipelines.HttpRequest
             return;
           }
           testCombination = TestingUtil.GetTestCombination(testItem);
-          if (testCombination == (TestCombination)null)
+          if (testCombination == null)
           {
             return;
           }
-          Log.Info(string.Format("Item participate in AB/N test; TestSet item ID : '{0}'", testItem.ID), (object)this);
+          Log.Info(string.Format("Item participate in AB/N test; TestSet item ID : '{0}'", testItem.ID), this);
           variable = testItem.Variables.FirstOrDefault();
           if (variable == null)
           {
@@ -84,7 +84,7 @@ namespace Sitecore.Support.Analytics.Pipelines.HttpRequest
           Context.Item = item;
           return;
         }
-        Log.Info("Data source Item for the variant is not found", (object)this);
+        Log.Info("Data source Item for the variant is not found", this);
       }
       finally
       {
