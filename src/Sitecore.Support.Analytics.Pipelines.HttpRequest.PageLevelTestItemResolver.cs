@@ -28,7 +28,7 @@ namespace Sitecore.Support.Analytics.Pipelines.HttpRequest
         {
           TestDefinitionItem test = testItem;
           var testIsRunning = test != null && test.IsRunning;
-          Sitecore.Web.WebEditUtil.Testing.CurrentSettings = new Sitecore.Web.WebEditUtil.Testing.TestSettings(testItem, Sitecore.Web.WebEditUtil.Testing.TestType.Page, testIsRunning);
+          WebEditUtil.Testing.CurrentSettings = new WebEditUtil.Testing.TestSettings(testItem, WebEditUtil.Testing.TestType.Page, testIsRunning);
           var testVariable = testItem.Variables.FirstOrDefault();
           if (testVariable != null)
           {
