@@ -26,9 +26,7 @@ namespace Sitecore.Support.Analytics.Pipelines.HttpRequest
         PageLevelTestDefinitionItem testItem = TestingUtil.GetPageLevelTestDefinitionItem(Context.Item) ?? TestingUtil.GetReferredTests(Context.Item).FirstOrDefault();
         if (testItem != null)
         {
-          TestDefinitionItem test = testItem;
-          var testIsRunning = test != null && test.IsRunning;
-          WebEditUtil.Testing.CurrentSettings = new WebEditUtil.Testing.TestSettings(testItem, WebEditUtil.Testing.TestType.Page, testIsRunning);
+          WebEditUtil.Testing.CurrentSettings = new WebEditUtil.Testing.TestSettings(testItem, WebEditUtil.Testing.TestType.Page, testItem.IsRunning);
           var testVariable = testItem.Variables.FirstOrDefault();
           if (testVariable != null)
           {
@@ -57,9 +55,8 @@ namespace Sitecore.Support.Analytics.Pipelines.HttpRequest
           {
             return;
           }
-          var test = (TestDefinitionItem)testItem;
           // A test that is not running leaves the requested item unchanged for visitors.
-          if (test == null || !test.IsRunning)
+          if (!testItem.IsRunning)
           {
             return;
           }
